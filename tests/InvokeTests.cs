@@ -13,10 +13,12 @@ public class InvokeTests
     // The output folder of another project, built in the same configuration as this one.
     static string Output(string project) => AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine(project, "bin"));
 
+    static string Stub(string name) => Path.Combine(Output(Path.Combine("stubs", name)), name + ".dll");
+
     static string CopyInto(string folder, string file) { File.Copy(file, Path.Combine(folder, Path.GetFileName(file))); return folder; }
 
     // Puts the utilities stand-in and this test assembly, which the example doesn't ship, in the folder.
-    static string Install(string folder) => CopyInto(CopyInto(folder, Path.Combine(Output("stubs/" + utilities), utilities + ".dll")), typeof(InvokeTests).Assembly.Location);
+    static string Install(string folder) => CopyInto(CopyInto(folder, Stub(utilities)), typeof(InvokeTests).Assembly.Location);
 
     static string NewFolder() => Directory.CreateTempSubdirectory().FullName;
 
@@ -49,7 +51,7 @@ public class InvokeTests
     public void IntegratorFolderBesideLibraryResolves()
     {
         string folder = Install(NewFolder());
-        string example = CopyInto(ExampleCopy(), Path.Combine(Output("stubs/" + integrator), integrator + ".dll"));
+        string example = CopyInto(ExampleCopy(), Stub(integrator));
         File.WriteAllText(Path.Combine(example, "InstallPaths.txt"), "A=" + folder + "\n");
         Assert.Equal(Expected(folder), Run(example));
     }
