@@ -15,19 +15,19 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
         private const string assemblyResolverClassName = "Zentevik.EvvaVex.Private.Base.Utilities.Brokering.AssemblyResolver";
         private static string registerForAssemblyResolverMethodName = "RegisterForAssemblyResolution";
 
-        private static string InstallPath
+        private static string InstallPathVariablePrefix
         {
             get
             {
                 // Prefix that environment variable names must start with; any value after it is
                 // accepted, so several install folders can be listed.
-                string installPath = "INSTALL_PATH_MIP_";
+                string prefix = "INSTALL_PATH_MIP_";
 
                 // IntPtr.Size is 8 only in a 64-bit process, so a 64-bit process reads only the
                 // X64_ variables and a 32-bit process only the plain ones.
                 if (IntPtr.Size == 8) //x64 bit machine
-                    installPath = installPath + "X64_";
-                return installPath;
+                    prefix = prefix + "X64_";
+                return prefix;
             }
         }
 
@@ -40,7 +40,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
                 foreach(DictionaryEntry keyvaluepair in variableList)
                 {
                     string tag =  keyvaluepair.Key as string;
-                    if(tag != null && tag.StartsWith(InstallPath))
+                    if(tag != null && tag.StartsWith(InstallPathVariablePrefix))
                     {
                         // A variable whose value is not a string keeps a null value here; Invoke
                         // skips such entries.
