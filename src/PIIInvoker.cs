@@ -37,15 +37,14 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
         {
             IList<KeyValuePair<string, string>> installPathList = new List<KeyValuePair<string, string>>();
             IDictionary variableList = Environment.GetEnvironmentVariables();
-                foreach(DictionaryEntry keyvaluepair in variableList)
+                foreach(DictionaryEntry variable in variableList)
                 {
-                    string tag =  keyvaluepair.Key as string;
-                    if(tag != null && tag.StartsWith(InstallPathVariablePrefix))
+                    string name =  variable.Key as string;
+                    if(name != null && name.StartsWith(InstallPathVariablePrefix))
                     {
                         // A variable whose value is not a string keeps a null value here; Invoke
                         // skips such entries.
-                        KeyValuePair<string, string> item = new KeyValuePair<string, string>(tag, keyvaluepair.Value as string);
-                        installPathList.Add(item);
+                        installPathList.Add(new KeyValuePair<string, string>(name, variable.Value as string));
                     }
                 }
 
