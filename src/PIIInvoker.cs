@@ -70,8 +70,8 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
         {
             IList<KeyValuePair<string, string>> installPathList = null;
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
-            string directoryToDependence = Path.GetDirectoryName(executingAssembly.Location);
-            string pathToSystemIntegratorAssembly = (directoryToDependence + Path.DirectorySeparatorChar + systemIntegratorAssembly);
+            string directory = Path.GetDirectoryName(executingAssembly.Location);
+            string pathToSystemIntegratorAssembly = (directory + Path.DirectorySeparatorChar + systemIntegratorAssembly);
             try
             {
                 MethodInfo methodInfo = GetMethodInfo(pathToSystemIntegratorAssembly, piiEnvironmentClassName, installPathMethodName);
