@@ -13,7 +13,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
 
         private const string baseUtilities = "Zentevik.EvvaVex.Private.Base.Utilities.dll";
         private const string assemblyResolverClassName = "Zentevik.EvvaVex.Private.Base.Utilities.Brokering.AssemblyResolver";
-        private static string registerForAssemblyResolverMethodName = "RegisterForAssemblyResolution";
+        private const string registerForAssemblyResolutionMethodName = "RegisterForAssemblyResolution";
 
         private static string InstallPathVariablePrefix
         {
@@ -118,7 +118,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.PIIInvoker
         private static void Invoke(string path)
         {
             string baseUtilitiesPath = (path + Path.DirectorySeparatorChar + baseUtilities);
-            MethodInfo methodInfo = GetMethodInfo(baseUtilitiesPath, assemblyResolverClassName, registerForAssemblyResolverMethodName);
+            MethodInfo methodInfo = GetMethodInfo(baseUtilitiesPath, assemblyResolverClassName, registerForAssemblyResolutionMethodName);
             if (methodInfo != null)
             {
                 // Exceptions from the registration itself are not caught here and reach the
